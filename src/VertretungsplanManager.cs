@@ -78,8 +78,9 @@ public class VertretungsplanManager : MonoBehaviour
         }
         else
         {
-            // Keeps the first two letters of the enum name, e.g. "dienstag" gives "di".
-            wochentagKürzel = wochentag.ToString().Remove(2);
+            // Keeps the first two letters of the enum name, the first upper case, e.g. "dienstag"
+            // gives "Di".
+            wochentagKürzel = char.ToUpper(wochentag.ToString()[0]) + wochentag.ToString().Substring(1, 1);
         }
 
         // Weekends fall through to Monday, so on Friday and Saturday "tomorrow" loads Monday's
@@ -248,7 +249,7 @@ public class VertretungsplanManager : MonoBehaviour
         }
         else
         {
-            wochentagKürzel = wochentag.ToString().Remove(2);
+            wochentagKürzel = char.ToUpper(wochentag.ToString()[0]) + wochentag.ToString().Substring(1, 1);
         }
 
         if (wochentagKürzel == "Sa" || wochentagKürzel == "So")
