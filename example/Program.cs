@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Linq;
+using System.Threading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,7 +24,7 @@ public static class Program
             case "load":
                 SchoolServer.Serve(args[1]);
                 var manager = BuildScene();
-                if (args[0] == "load") manager.LoadVertretungsplan();
+                if (args[0] == "load") MainThread.Run(manager.LoadVertretungsplan, () => !manager.txt_loading.enabled);
                 else manager.SetVertretungsPlan((Wochentage)Enum.Parse(typeof(Wochentage), args[2]), args.ElementAtOrDefault(3) ?? "").Wait();
                 Console.WriteLine("Titel: " + manager.txt_VetretungsplanSpecification.text);
                 foreach (var line in ListLines(manager)) Console.WriteLine(line);
@@ -84,5 +86,33 @@ public static class Program
     {
         foreach (Transform entry in manager.ScrollView_Vertretungsplan.content)
             yield return string.Join(" | ", entry.gameObject.GetComponentsInChildren<TMP_Text>().Select(label => label.text));
+    }
+}
+
+/// <summary>
+/// Unity's main thread: work that a script awaits comes back to it as posted callbacks, which run one
+/// after another, as the player loop runs them between frames.
+/// </summary>
+public class MainThread : SynchronizationContext
+{
+    readonly BlockingCollection<Action> posted = new BlockingCollection<Action>();
+
+    public override void Post(SendOrPostCallback callback, object state) => posted.Add(() => callback(state));
+
+    /// <summary>Runs start, then the posted callbacks until done holds or none comes for ten seconds.</summary>
+    public static void Run(Action start, Func<bool> done)
+    {
+        var previous = Current;
+        var thread = new MainThread();
+        SetSynchronizationContext(thread);
+        try
+        {
+            start();
+            while (!done() && thread.posted.TryTake(out var next, 10000)) next();
+        }
+        finally
+        {
+            SetSynchronizationContext(previous);
+        }
     }
 }

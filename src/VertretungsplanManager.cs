@@ -91,7 +91,7 @@ public class VertretungsplanManager : MonoBehaviour
         }
         // Example: "Di" gives ".../Vertretungsplan/pDi.xml".
         string url = "https://schule.example/Vertretungsplan/p" + wochentagKürzel + ".xml";
-        string filepath = Application.dataPath + "Vertretungsplan.xml";
+        string filepath = Path.Combine(Application.persistentDataPath, "Vertretungsplan.xml");
 
         using (var client = new WebClient())
         {
@@ -99,7 +99,7 @@ public class VertretungsplanManager : MonoBehaviour
             {
                 // Any download exception shows the failure label and returns before parsing,
                 // leaving the new list empty.
-                client.DownloadFile(url, filepath);
+                await client.DownloadFileTaskAsync(url, filepath);
                 txt_loadingFailed.enabled = false;
                 txt_loading.enabled = false;
             }
@@ -200,6 +200,7 @@ public class VertretungsplanManager : MonoBehaviour
                 if (changes == 0)
                 {
                     var noChangesText = Instantiate(txt_vertretungsplan_keineänderungen, scrollviewLayoutGroup_vertretungsplan.transform);
+                    noChangesText.enabled = true;
                 }
             }
             if (childNode.Name == "fuss")
@@ -215,7 +216,7 @@ public class VertretungsplanManager : MonoBehaviour
             }
         }   
 
-        if (änderungen.Length == 0) { txt_vertretungsplan_keineänderungen.enabled = true; }
+        if (changes == 0) { txt_vertretungsplan_keineänderungen.enabled = true; }
         else { txt_vertretungsplan_keineänderungen.enabled = false; }
 
         txt_loading.enabled = false;

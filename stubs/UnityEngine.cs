@@ -112,7 +112,6 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static string dataPath => AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
         public static string persistentDataPath => Directory.GetCurrentDirectory();
     }
 

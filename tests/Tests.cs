@@ -2,11 +2,12 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using TMPro;
 using Xunit;
 using Wochentage = VertretungsplanManager.Wochentage;
 
-// The plan jobs share the download file beside the program and the served folder.
+// The plan jobs share the download file in the current folder and the served folder.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 public class ValidatorTests
@@ -78,7 +79,7 @@ public class PlanTests : IDisposable
         File.WriteAllText(Path.Combine(folder, "account.json"), "{\"klasse\":\"7b\"}");
         Environment.CurrentDirectory = folder;
 
-        var manager = Show(m => m.LoadVertretungsplan());
+        var manager = Show(m => MainThread.Run(m.LoadVertretungsplan, () => !m.txt_loading.enabled));
 
         // Indexed by DayOfWeek from Sunday: after Friday and Saturday comes Monday's plan.
         string tomorrow = new[] { "Mo", "Mo", "Di", "Mi", "Do", "Fr", "Mo" }[(int)DateTime.Today.AddDays(1).DayOfWeek];
@@ -91,8 +92,17 @@ public class PlanTests : IDisposable
     {
         WritePlan("Di", "Dienstag", "5a|1|Ma|Mül|101|Vertretung", "7b|3||||fällt aus");
 
-        var manager = Show(m => m.SetVertretungsPlan(Wochentage.dienstag, "7b").Wait());
+        // On the main thread the call returns while the download runs, with the loading label shown.
+        Task load = null;
+        bool loadingShownDuringDownload = false;
+        var manager = Show(m => MainThread.Run(() =>
+        {
+            load = m.SetVertretungsPlan(Wochentage.dienstag, "7b");
+            loadingShownDuringDownload = !load.IsCompleted && m.txt_loading.enabled;
+        }, () => load.IsCompleted));
 
+        Assert.True(loadingShownDuringDownload);
+        Assert.False(manager.txt_loading.enabled);
         Assert.True(manager.vertretungsplanScreen.activeSelf);
         Assert.False(manager.MainMenuScreen.activeSelf);
         Assert.False(manager.txt_loadingFailed.enabled);
@@ -114,12 +124,16 @@ public class PlanTests : IDisposable
     }
 
     [Fact]
-    public void NoMatchingRowShowsTheKeineÄnderungenText()
+    public void OnlyNoMatchingRowShowsTheKeineÄnderungenText()
     {
         WritePlan("Mi", "Mittwoch", "5a|1|Ma|Mül|101|");
 
-        var manager = Show(m => m.SetVertretungsPlan(Wochentage.mittwoch, "9c").Wait());
+        var manager = Show(m => m.SetVertretungsPlan(Wochentage.mittwoch, "5a").Wait());
+        Assert.False(manager.txt_vertretungsplan_keineänderungen.enabled);
 
+        manager.SetVertretungsPlan(Wochentage.mittwoch, "9c").Wait();
+        Assert.True(manager.txt_vertretungsplan_keineänderungen.enabled);
+        Assert.True(manager.ScrollView_Vertretungsplan.content.GetComponentInChildren<TMP_Text>().enabled);
         Assert.Equal(new[] { "Keine Änderungen" }.Concat(Notes), Program.ListLines(manager));
     }
 
