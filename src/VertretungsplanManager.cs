@@ -111,7 +111,6 @@ public class VertretungsplanManager : MonoBehaviour
             }
         }
 
-        string änderungen = "";
         string klasse = "";
         string stunde = "";
         string fach = "";
