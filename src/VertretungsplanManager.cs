@@ -164,8 +164,8 @@ public class VertretungsplanManager : MonoBehaviour
                         // row.
                         if (changes == 0)
                         {
-                            var nochange = Instantiate(txt_vertretungsplan_subtitle, scrollviewLayoutGroup_vertretungsplan.transform);
-                            nochange.text = "Änderungen";
+                            var änderungenSubtitle = Instantiate(txt_vertretungsplan_subtitle, scrollviewLayoutGroup_vertretungsplan.transform);
+                            änderungenSubtitle.text = "Änderungen";
                         }
                         klasse = childNode2.ChildNodes.Item(0).InnerText;
                         stunde = childNode2.ChildNodes.Item(1).InnerText;
