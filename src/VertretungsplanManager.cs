@@ -184,14 +184,14 @@ public class VertretungsplanManager : MonoBehaviour
 
                         // Labels are filled by case-insensitive substring of their object name, so
                         // a name containing several keys ends up with the last matching value.
-                        foreach (TMP_Text children in currentField.GetComponentsInChildren<TMP_Text>())
+                        foreach (TMP_Text label in currentField.GetComponentsInChildren<TMP_Text>())
                         {
-                            if (children.gameObject.name.ToLower().Contains("klasse")) { children.text = klasse; }
-                            if (children.gameObject.name.ToLower().Contains("stunde")) { children.text = stunde; }
-                            if (children.gameObject.name.ToLower().Contains("fach")) { children.text = fach; }
-                            if (children.gameObject.name.ToLower().Contains("lehrer")) { children.text = lehrer; }
-                            if (children.gameObject.name.ToLower().Contains("raum")) { children.text = raum; }
-                            if (children.gameObject.name.ToLower().Contains("info")) { children.text = info; }
+                            if (label.gameObject.name.ToLower().Contains("klasse")) { label.text = klasse; }
+                            if (label.gameObject.name.ToLower().Contains("stunde")) { label.text = stunde; }
+                            if (label.gameObject.name.ToLower().Contains("fach")) { label.text = fach; }
+                            if (label.gameObject.name.ToLower().Contains("lehrer")) { label.text = lehrer; }
+                            if (label.gameObject.name.ToLower().Contains("raum")) { label.text = raum; }
+                            if (label.gameObject.name.ToLower().Contains("info")) { label.text = info; }
                         }
                         changes += 1;
                     }
